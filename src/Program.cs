@@ -8,8 +8,8 @@ namespace DrasaNo
 {
     class Program
     {
-        private static string repoUrl = "https://api.github.com/repos/example-owner/example-repo/contents";
-        private static string versionFileUrl = "https://raw.githubusercontent.com/example-owner/example-repo/main/version.txt";
+        private static string repoUrl = Environment.GetEnvironmentVariable("DRASANO_REPO_URL") ?? "https://api.github.com/repos/example-owner/example-repo/contents";
+        private static string versionFileUrl = Environment.GetEnvironmentVariable("DRASANO_VERSION_URL") ?? "https://raw.githubusercontent.com/example-owner/example-repo/main/version.txt";
         private static string localVersionFile = "version.txt";
 
         static async Task Main(string[] args)
